@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace WebScriptMacro
+{
+    public class App : Application
+    {
+        public static bool IsTestMode { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WebScriptMacro.Models
+{
+    public interface IAdInterstitial
+    {
+        void LoadAd();
+        bool ShowAd();
+    }
+}
