@@ -5,5 +5,10 @@ namespace WebScriptMacro
     public class App : Application
     {
         public static bool IsTestMode { get; set; }
+
+        public App()
+        {
+            MainPage = new MainPage();
+        }
     }
 }

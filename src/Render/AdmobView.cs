@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(WebScriptMacro.Models.AdMobView), typeof(AdMobViewRenderer))]
+[assembly: Xamarin.Forms.Dependency(typeof(AdInterstitial))]
 namespace WebScriptMacro.Droid.Render
 {
     public class AdInterstitial : IAdInterstitial
