@@ -2,6 +2,7 @@
 // A request is answered later on the main queue, never inside LoadAd, to the listener set
 // at answer time: loaded when the ad unit id has the form ca-app-pub-<digits>/<digits>,
 // else failed with error code 1 (invalid request).
+using System;
 using System.Text.RegularExpressions;
 using Android.Content;
 using Android.OS;
@@ -30,10 +31,10 @@ namespace Android.Gms.Ads
 
     public sealed class AdRequest
     {
-        public const int ErrorCodeInvalidRequest = 1;
+        const int ErrorCodeInvalidRequest = 1;
 
         /// <summary>Posts the answer to a request for adUnitId; the listener is read when it runs.</summary>
-        internal static void Answer(string adUnitId, System.Func<AdListener> listener, System.Action<bool> onAnswer = null)
+        internal static void Answer(string adUnitId, Func<AdListener> listener, Action<bool> onAnswer = null)
         {
             var loaded = adUnitId != null && Regex.IsMatch(adUnitId, @"^ca-app-pub-\d+/\d+$");
             Looper.MainLooper.Post(() =>
