@@ -79,13 +79,11 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        public ElementChangedEventArgs(TElement newElement)
         {
-            OldElement = oldElement;
             NewElement = newElement;
         }
 
-        public TElement OldElement { get; }
         public TElement NewElement { get; }
     }
 
@@ -104,13 +102,12 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The host's part: raises OnElementChanged and forwards the element's PropertyChanged.</summary>
         public void SetElement(VisualElement element)
         {
-            var oldElement = Element;
-            if (oldElement != null)
-                oldElement.PropertyChanged -= OnElementPropertyChanged;
+            if (Element != null)
+                Element.PropertyChanged -= OnElementPropertyChanged;
             Element = (TView)element;
             if (Element != null)
                 Element.PropertyChanged += OnElementPropertyChanged;
-            OnElementChanged(new ElementChangedEventArgs<TView>(oldElement, Element));
+            OnElementChanged(new ElementChangedEventArgs<TView>(Element));
         }
 
         protected void SetNativeControl(TNativeView control)
