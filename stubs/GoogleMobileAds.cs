@@ -76,6 +76,12 @@ namespace Android.Gms.Ads
         {
             AdRequest.Answer(AdUnitId, () => AdListener);
         }
+
+        /// <summary>Releases the ad: its listener is dropped, so no pending answer reaches it.</summary>
+        public void Destroy()
+        {
+            AdListener = null;
+        }
     }
 
     public class InterstitialAd

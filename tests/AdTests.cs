@@ -93,6 +93,8 @@ namespace Tests
             Assert.NotNull(screen.Renderer.Control);
             Assert.NotSame(first, screen.Renderer.Control);
             Assert.Equal(3, AdManager.adList.Count);
+            // The replaced banner is destroyed: its listener, holding the page, is released.
+            Assert.Null(first.AdListener);
         }
 
         [Fact]

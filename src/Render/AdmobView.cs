@@ -266,7 +266,8 @@ namespace WebScriptMacro.Droid.Render
 
             if (adStat != null)
             {
- 
+                // The banner it replaces is destroyed, so its listener, page and refresh are released.
+                Control?.Destroy();
                 SetNativeControl(adStat.AdView);
 
                 // The banner may have finished loading while still pooled. In that case it is
