@@ -45,14 +45,14 @@ namespace WebScriptMacro.Droid.Render
             // it is shown.
             if (!interstitialAd.IsLoaded)
             {
-                var added = new AdRequest.Builder();
+                var requestBuilder = new AdRequest.Builder();
 
                 if (App.IsTestMode)
                 {
-                    added.AddTestDevice("97A30B2D0EE20F2AFFF03C17846C04B6");
+                    requestBuilder.AddTestDevice("97A30B2D0EE20F2AFFF03C17846C04B6");
                 }
 
-                interstitialAd.LoadAd(added.Build());
+                interstitialAd.LoadAd(requestBuilder.Build());
             }
 
         }
@@ -151,14 +151,14 @@ namespace WebScriptMacro.Droid.Render
                         adView.AdView.AdUnitId = AppController.app_adidbanner;
                     }
                     
-                    var Adadded = new AdRequest.Builder();
+                    var requestBuilder = new AdRequest.Builder();
                     if (App.IsTestMode)
                     {
-                        Adadded.AddTestDevice("97A30B2D0EE20F2AFFF03C17846C04B6");
-                        Adadded.AddTestDevice("3978A23541B76ED2369429FC31B6DEA2");
+                        requestBuilder.AddTestDevice("97A30B2D0EE20F2AFFF03C17846C04B6");
+                        requestBuilder.AddTestDevice("3978A23541B76ED2369429FC31B6DEA2");
                     }            
 
-                    adView.AdView.LoadAd(Adadded.Build());
+                    adView.AdView.LoadAd(requestBuilder.Build());
                     // Records the load outcome on the pooled entry so a page that takes it later
                     // can display it at once.
                     adView.AdView.AdListener = new AdViewStatus.AdListenerStatus(adView);
