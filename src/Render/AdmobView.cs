@@ -79,11 +79,11 @@ namespace WebScriptMacro.Droid.Render
 
     public class AdListenerInterstitial : AdListener
     {
-        AdInterstitial adView { get; set; }
+        AdInterstitial interstitial { get; set; }
 
         public AdListenerInterstitial(AdInterstitial ad)
         {
-            adView = ad;
+            interstitial = ad;
         }
 
         public override void OnAdClosed()
@@ -93,7 +93,7 @@ namespace WebScriptMacro.Droid.Render
             {
                 // Requests the next interstitial as soon as one is dismissed, so a later ShowAd
                 // can succeed. A failure is only logged.
-                adView.LoadAd();
+                interstitial.LoadAd();
             }
             catch (Exception ex)
             {
