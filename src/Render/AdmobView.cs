@@ -293,12 +293,12 @@ namespace WebScriptMacro.Droid.Render
     public class AdListenerBanner : AdListener
     {
         AdMobView Element { get; set; }
-        AdViewStatus adView { get; set; }
+        AdViewStatus adViewStatus { get; set; }
         StackLayout Container { get; set; }
 
         public AdListenerBanner(AdViewStatus ad, StackLayout s,AdMobView el)
         {
-            adView = ad;
+            adViewStatus = ad;
             Container = s;
             Element = el;
         }
@@ -349,21 +349,21 @@ namespace WebScriptMacro.Droid.Render
 
         public override void OnAdLoaded()
         {
-            DebugController.LogConsole($"AdsTest-Loaded {adView.AdSeq}");
+            DebugController.LogConsole($"AdsTest-Loaded {adViewStatus.AdSeq}");
 
-            adView.IsReady = true;
-            DisplayAd(adView, Container, Element);
+            adViewStatus.IsReady = true;
+            DisplayAd(adViewStatus, Container, Element);
             
             base.OnAdLoaded();
         }
 
         public override void OnAdFailedToLoad(int errorCode)
         {
-            DebugController.LogConsole($"AdsTest-Failed {adView.AdSeq}");
+            DebugController.LogConsole($"AdsTest-Failed {adViewStatus.AdSeq}");
             base.OnAdFailedToLoad(errorCode);
-            adView.IsFailed = true;
+            adViewStatus.IsFailed = true;
 
-            DisplayAd(adView, Container, Element);
+            DisplayAd(adViewStatus, Container, Element);
         }
 
         public void AdWarmup()
